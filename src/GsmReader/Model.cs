@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml.Serialization;
 
 using SerializableGenerics;
@@ -39,6 +40,24 @@ namespace GsmReader
             // its default RSSI.
             for (int i = 0; i < Model.HISTORY_SIZE; i++)
                 rxLevels.Enqueue(-113d);
+        }
+
+        // Новый результат опроса: соты и уровень обслуживающей соты в историю
+        public void AddCells(CellInfo[] cells)
+        {
+            Cells = cells;
+            rxLevels.Enqueue(cells[0].RSSI);
+            rxLevels.Dequeue();
+        }
+
+        // Сохранение измерения в новый файл папки, названный по дате и времени
+        public string Save(string folderName)
+        {
+            string fileName = Path.Combine(folderName, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + ".xml");
+            XmlSerializer serializer = new XmlSerializer(typeof(Model));
+            using (FileStream stream = new FileStream(fileName, FileMode.CreateNew))
+                serializer.Serialize(stream, this);
+            return fileName;
         }
     }
 }

@@ -39,7 +39,8 @@ namespace GsmReader
       string echo;
       try
       {
-        serial.ReadExisting();
+        // Старые данные сбрасываются; ReadExisting под Mono ждёт данных бесконечно при пустом буфере
+        serial.DiscardInBuffer();
         // Write deadline is twice the time to send the command at about 10 bits per character,
         // plus 10 ms. For example, 10 characters at 9600 baud give 10*20000/9600 = 20 ms, so 30
         // ms.
@@ -763,7 +764,7 @@ namespace GsmReader
         {
           info.isTwoSIMcontrol = checkTwoSIM(out bool state, out bool oneSIM);
           info.isSIM1on = state;
-          info.isTwoSIM = oneSIM;
+          info.isTwoSIM = !oneSIM;
         }
         else
           if (Program.settings.selectSIMPinStore == 5 || Program.settings.selectSIMPinStore == 1)
