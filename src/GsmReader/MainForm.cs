@@ -287,15 +287,15 @@ namespace GsmReader
                 if (cells != null)
                     UI(delegate { model.AddCells(cells); ShowModel(); });
             }
+            modem.Break();
             UI(delegate { SetConnected(false); });
         }
 
-        // Отключение: опрос останавливается, порт закрывается
+        // Отключение: опрос останавливается после текущего, порт закрывается
         private void btnDisconnect_Click(object sender, EventArgs e)
         {
             polling = false;
             btnDisconnect.Enabled = false;
-            model.modem.Break();
         }
 
         // Закрытие окна закрывает порт
