@@ -22,6 +22,18 @@ namespace GsmReader.Tests
             return modem;
         }
 
+        // Один опрос сот модема с указанным производителем и моделью
+        private static CellInfo[] PollOnce(string vendor, string model, string extra = "")
+        {
+            using (ModemSimulator sim = new ModemSimulator(vendor, model, SIM1, extra: extra))
+            {
+                Modem modem = Connect(sim.PortName);
+                CellInfo[] cells = modem.UpdateCellInfo();
+                modem.Close();
+                return cells;
+            }
+        }
+
         [Fact]
         public void TelitIdentityAndCells()
         {
@@ -57,53 +69,33 @@ namespace GsmReader.Tests
         [Fact]
         public void Simcom5320Cells()
         {
-            using (ModemSimulator sim = new ModemSimulator("SIMCOM INCORPORATED", "SIMCOM_SIM5320E", SIM1))
-            {
-                Modem modem = Connect(sim.PortName);
-                CellInfo[] cells = modem.UpdateCellInfo();
-                modem.Close();
-                Assert.Equal("17 32 6699 19549 -67 30", string.Join(" ", cells[0].Channel, cells[0].BSIC, cells[0].LAC, cells[0].Cell, cells[0].RSSI, cells[0].C2));
-                Assert.Equal("29 19550 -79", string.Join(" ", cells[1].Channel, cells[1].Cell, cells[1].RSSI));
-            }
+            CellInfo[] cells = PollOnce("SIMCOM INCORPORATED", "SIMCOM_SIM5320E");
+            Assert.Equal("17 32 6699 19549 -67 30", string.Join(" ", cells[0].Channel, cells[0].BSIC, cells[0].LAC, cells[0].Cell, cells[0].RSSI, cells[0].C2));
+            Assert.Equal("29 19550 -79", string.Join(" ", cells[1].Channel, cells[1].Cell, cells[1].RSSI));
         }
 
         [Fact]
         public void Simcom5320CsqFallback()
         {
-            using (ModemSimulator sim = new ModemSimulator("SIMCOM INCORPORATED", "SIMCOM_SIM5320E", SIM1, extra: ", \"cell_info\": false"))
-            {
-                Modem modem = Connect(sim.PortName);
-                CellInfo[] cells = modem.UpdateCellInfo();
-                modem.Close();
-                Assert.Equal(-67, cells[0].RSSI);
-                Assert.Equal("н/д", cells[0].Cell);
-            }
+            CellInfo[] cells = PollOnce("SIMCOM INCORPORATED", "SIMCOM_SIM5320E", ", \"cell_info\": false");
+            Assert.Equal(-67, cells[0].RSSI);
+            Assert.Equal("н/д", cells[0].Cell);
         }
 
         [Fact]
         public void CinterionCells()
         {
-            using (ModemSimulator sim = new ModemSimulator("Cinterion", "BGS2-W", SIM1))
-            {
-                Modem modem = Connect(sim.PortName);
-                CellInfo[] cells = modem.UpdateCellInfo();
-                modem.Close();
-                Assert.Equal("17 32 1A2B 4C5D -67 33 -105", string.Join(" ", cells[0].Channel, cells[0].BSIC, cells[0].LAC, cells[0].Cell, cells[0].RSSI, cells[0].PWR, cells[0].RxLev));
-                Assert.Equal("29 4C5E -79", string.Join(" ", cells[1].Channel, cells[1].Cell, cells[1].RSSI));
-            }
+            CellInfo[] cells = PollOnce("Cinterion", "BGS2-W");
+            Assert.Equal("17 32 1A2B 4C5D -67 33 -105", string.Join(" ", cells[0].Channel, cells[0].BSIC, cells[0].LAC, cells[0].Cell, cells[0].RSSI, cells[0].PWR, cells[0].RxLev));
+            Assert.Equal("29 4C5E -79", string.Join(" ", cells[1].Channel, cells[1].Cell, cells[1].RSSI));
         }
 
         [Fact]
         public void OtherVendorLevelFromCsq()
         {
-            using (ModemSimulator sim = new ModemSimulator("Quectel", "M95", SIM1))
-            {
-                Modem modem = Connect(sim.PortName);
-                CellInfo[] cells = modem.UpdateCellInfo();
-                modem.Close();
-                Assert.Equal(-67, cells[0].RSSI);
-                Assert.Equal("н/д", cells[1].Channel);
-            }
+            CellInfo[] cells = PollOnce("Quectel", "M95");
+            Assert.Equal(-67, cells[0].RSSI);
+            Assert.Equal("н/д", cells[1].Channel);
         }
 
         [Fact]
