@@ -209,8 +209,6 @@ namespace GsmReader
         {
             btnConnect.Enabled = !connected;
             btnDisconnect.Enabled = connected;
-            btnSIM1.Enabled = connected && model.modem.info.isTwoSIMcontrol;
-            btnSIM2.Enabled = btnSIM1.Enabled;
         }
 
         // Вывод информации о модеме, SIM, сотах и истории
@@ -225,6 +223,8 @@ namespace GsmReader
             lblOperator.Text = "Оператор: " + info.Operator;
             lblSIM.Visible = Program.settings.twoSIMshow;
             lblSIM.Text = (info.isSIM1on ? "Включена SIM1" : "Включена SIM2") + (info.isTwoSIM ? ", вставлены две SIM" : ", вставлена одна SIM");
+            btnSIM1.Enabled = polling && info.isTwoSIMcontrol;
+            btnSIM2.Enabled = btnSIM1.Enabled;
             if (model.Cells != null)
                 for (int i = 0; i < cellPanels.Length && i < model.Cells.Length; i++)
                     cellPanels[i].info = model.Cells[i];
@@ -267,7 +267,7 @@ namespace GsmReader
                 Program.settings.selectSIMPinStore = modem.simSwitchPin;
                 Program.SaveSettings();
             }
-            UI(delegate { SetConnected(polling); ShowModel(); });
+            UI(ShowModel);
             while (polling)
             {
                 // Переключение SIM между опросами
@@ -288,7 +288,7 @@ namespace GsmReader
                     UI(delegate { model.AddCells(cells); ShowModel(); });
             }
             modem.Break();
-            UI(delegate { SetConnected(false); });
+            UI(delegate { SetConnected(false); ShowModel(); });
         }
 
         // Отключение: опрос останавливается после текущего, порт закрывается
