@@ -31,8 +31,7 @@ namespace GsmReader
         // Данные измерения
         private Model model;
 
-        // Поток опроса модема и признак его работы
-        private Thread pollThread;
+        // Признак работы потока опроса модема
         private volatile bool polling;
 
         // Запрос переключения SIM: 0 - нет, 1 - SIM1, 2 - SIM2
@@ -238,7 +237,7 @@ namespace GsmReader
             model.modem.BaudRate = Program.settings.baudRate;
             SetConnected(true);
             polling = true;
-            pollThread = new Thread(Poll);
+            Thread pollThread = new Thread(Poll);
             pollThread.IsBackground = true;
             pollThread.Start();
         }
