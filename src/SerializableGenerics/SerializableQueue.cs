@@ -8,8 +8,9 @@ namespace SerializableGenerics
     // Очередь, сохраняемая в XML
     public class SerializableQueue<T> : Queue<T>, IXmlSerializable
     {
-        // Имя элемента очереди
-        private static readonly string ItemName = SerializableGenerics.GetTypeName(typeof(T));
+        // Сериализатор элемента очереди с именем по типу; один на тип, так как XmlSerializer с
+        // XmlRootAttribute не кэшируется и каждый раз создаёт новую сборку
+        private static readonly XmlSerializer ItemSerializer = new XmlSerializer(typeof(T), new XmlRootAttribute(SerializableGenerics.GetTypeName(typeof(T))));
 
         public XmlSchema GetSchema()
         {
@@ -19,24 +20,22 @@ namespace SerializableGenerics
         // Чтение элементов в порядке записи
         public void ReadXml(XmlReader reader)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(ItemName));
             bool isEmpty = reader.IsEmptyElement;
             reader.ReadStartElement();
             if (isEmpty)
                 return;
             while (reader.MoveToContent() == XmlNodeType.Element)
-                Enqueue((T)serializer.Deserialize(reader));
+                Enqueue((T)ItemSerializer.Deserialize(reader));
             reader.ReadEndElement();
         }
 
         // Запись элементов от старого к новому
         public void WriteXml(XmlWriter writer)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(T), new XmlRootAttribute(ItemName));
             XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
             namespaces.Add(string.Empty, string.Empty);
             foreach (T item in this)
-                serializer.Serialize(writer, item, namespaces);
+                ItemSerializer.Serialize(writer, item, namespaces);
         }
     }
 }
