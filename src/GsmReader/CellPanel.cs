@@ -161,13 +161,14 @@ namespace GsmReader
             // Write-only; value must not be null. Band is recomputed from Channel on each read.
             set
             {
-                // Shifts RSSI onto the bar scale: -113 gives 0, -70 gives 43.
+                // Shifts RSSI onto the bar scale: -113 gives 0, -70 gives 43; levels above -47 fill
+                // the bar.
                 int rxLevel = value.RSSI + 113;
                 // Levels below the bar minimum show an empty bar and a blank figure rather than a
                 // number.
                 if (rxLevel >= ProgressBar.Minimum)
                 {
-                    ProgressBar.Value = rxLevel;
+                    ProgressBar.Value = System.Math.Min(rxLevel, ProgressBar.Maximum);
                     lblRxLevel.Text = value.RSSI.ToString();
                 }
                 else

@@ -609,10 +609,11 @@ namespace GsmReader
           else//симки одинаковые, кроме первой (SIM1) есть еще одна  SIM1, кот.описывается оставшимся пином
           {
             // Both settings of pin 5 gave the same CCID, so pin 1 is tried as the switch. Its
-            // current level is written back first, with a full detach and reattach.
+            // level is flipped, with a full detach and reattach.
             simSwitchPin = 1;
             if (!getInput(simSwitchPin, out val)) return false;
             state = (val != 0) ? false : true;
+            val = (val == 1) ? 0 : 1;
             if (AtCommand("AT#SIMDET=0", true, "OK", out buffer, 100) == -1) return false;
             Thread.Sleep(2000);
             if (!setOutput(simSwitchPin, val)) return false;
@@ -1292,7 +1293,7 @@ namespace GsmReader
               { valid = false; break; }
               if (!Regex.IsMatch(vals[9 * step + 0], @"[0-9]"))
               { valid = false; break; }
-              if (vals[9 * step + 1].Length < 2 || vals[9 * step + 0].Length > 3)
+              if (vals[9 * step + 1].Length < 2 || vals[9 * step + 1].Length > 3)
               { valid = false; break; }
               if (!Regex.IsMatch(vals[9 * step + 1], @"[0-9]"))
               { valid = false; break; }

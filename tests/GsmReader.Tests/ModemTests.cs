@@ -115,15 +115,17 @@ namespace GsmReader.Tests
             Assert.Throws<ModemException>(() => Connect(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())));
         }
     
-        [Fact]
-        public void TwoSimsFoundAndSwitched()
+        [Theory]
+        [InlineData(5)]
+        [InlineData(1)]
+        public void TwoSimsFoundAndSwitched(int switchPin)
         {
-            using (ModemSimulator sim = new ModemSimulator("Telit", "GL865-DUAL", SIM1 + "," + SIM2))
+            using (ModemSimulator sim = new ModemSimulator("Telit", "GL865-DUAL", SIM1 + "," + SIM2, extra: ", \"switch_pin\": " + switchPin))
             {
                 Modem modem = Connect(sim.PortName, true);
                 ModemInfo info = modem.info;
                 Assert.True(info.isTwoSIMcontrol && info.isTwoSIM && info.isSIM1on);
-                Assert.Equal(5, modem.simSwitchPin);
+                Assert.Equal(switchPin, modem.simSwitchPin);
                 Assert.True(modem.switchSIM1(false));
                 Assert.Equal(0, modem.AtCommand("AT+CIMI", true, "OK", out string[] reply, 100));
                 modem.Close();

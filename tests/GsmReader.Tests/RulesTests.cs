@@ -24,6 +24,9 @@ namespace GsmReader.Tests
             // Уровень ниже шкалы не выводится
             panel.info = new CellInfo { RSSI = -120 };
             Assert.Equal(string.Empty, panel.Controls["lblRxLevel"].Text);
+            // Уровень выше шкалы заполняет полосу
+            panel.info = new CellInfo { RSSI = -40 };
+            Assert.Equal("-40", panel.Controls["lblRxLevel"].Text);
         }
 
         [Theory]
