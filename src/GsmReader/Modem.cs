@@ -35,7 +35,7 @@ namespace GsmReader
       List<string> buffer = new List<string>();
       string sz;
       DateTime timeout;
-      int elapsed;
+      int remaining;
       string echo;
       try
       {
@@ -71,13 +71,13 @@ namespace GsmReader
         {
           try
           {
-            elapsed = (int)(timeout - DateTime.Now).TotalMilliseconds;
-            if (elapsed <= 0)
+            remaining = (int)(timeout - DateTime.Now).TotalMilliseconds;
+            if (remaining <= 0)
             {
               responce = buffer.ToArray();
               return -1;
             }
-            sz = ReadLine(elapsed);
+            sz = ReadLine(remaining);
           }
           catch (Exception e)
           {
@@ -92,13 +92,13 @@ namespace GsmReader
       {
         try
         {
-          elapsed = (int)(timeout - DateTime.Now).TotalMilliseconds;
-          if (elapsed <= 0)
+          remaining = (int)(timeout - DateTime.Now).TotalMilliseconds;
+          if (remaining <= 0)
           {
             responce = buffer.ToArray();
             return -1;
           }
-          sz = ReadLine(elapsed);
+          sz = ReadLine(remaining);
         }
         catch (Exception e)
         {
@@ -133,16 +133,16 @@ namespace GsmReader
     {
       int c = -1;
       StringBuilder buf = new StringBuilder();
-      DateTime t = DateTime.Now.AddMilliseconds(timeout);
-      int elapsed;
+      DateTime deadline = DateTime.Now.AddMilliseconds(timeout);
+      int remaining;
       string readLine;
       try
       {
         // ReadTimeout is narrowed to the time left before each character, so one slow character
         // cannot exceed the whole deadline.
-        while ((elapsed = (int)(t - DateTime.Now).TotalMilliseconds) > 0)
+        while ((remaining = (int)(deadline - DateTime.Now).TotalMilliseconds) > 0)
         {
-          serial.ReadTimeout = elapsed;
+          serial.ReadTimeout = remaining;
           c = serial.ReadChar();
           if (c == '\r' || c == '\n')
           {
@@ -220,22 +220,22 @@ namespace GsmReader
 
           if (p1 != -1)
           {
-            string xxx = "";
+            string foundPort = "";
             for (int i = 0; i < res.Length; i++)
               if (Regex.Match(res[i], @"COM(\d+)$", RegexOptions.IgnoreCase) is Match match &&
                   match.Success && int.TryParse(match.Groups[1].Value, out int val) && val == p1)
               {
-                xxx = res[i];
+                foundPort = res[i];
                 break;
               }
             // If no listed port matches, COM1 is used and the probe in Open decides whether it
             // answers.
-            if (xxx.Length > 0) serial.PortName = xxx;
+            if (foundPort.Length > 0) serial.PortName = foundPort;
             else serial.PortName = "COM1";
           }
           else
           {
-            string xxx = "";
+            string foundPort = "";
             for (int i = 0; i < res.Length; i++)
             {
               // Each candidate is opened and sent AT up to five times without waiting for echo,
@@ -252,14 +252,14 @@ namespace GsmReader
               for (int j = 0; j < 5; j++)
                 if (AtCommand("AT", false, "OK", 10) == 0)
                 {
-                  xxx = res[i];
+                  foundPort = res[i];
                   break;
                 }
               // The probe closes each port again; the chosen one is reopened once, below.
               if (serial.IsOpen) serial.Close();
             }
             // When several ports answer, the last one that answered wins.
-            if (xxx.Length > 0) serial.PortName = xxx;
+            if (foundPort.Length > 0) serial.PortName = foundPort;
             else serial.PortName = "COM1";
           }
         }
