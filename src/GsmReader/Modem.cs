@@ -60,7 +60,7 @@ namespace GsmReader
       }
       // Reply window for the echo is twice the transfer time of the expected byte count, plus 100
       // ms. For example, 300 bytes at 115200 baud give 52 + 100 = 152 ms.
-      timeout = (DateTime.Now).AddMilliseconds(bytes * 20000.0 / serial.BaudRate + 100);
+      timeout = DateTime.Now.AddMilliseconds(bytes * 20000.0 / serial.BaudRate + 100);
       if (wait)
       {
         // With echo on (ATE1 in Open), the modem repeats the command first. Lines are skipped
@@ -135,7 +135,6 @@ namespace GsmReader
       StringBuilder buf = new StringBuilder();
       DateTime deadline = DateTime.Now.AddMilliseconds(timeout);
       int remaining;
-      string readLine;
       try
       {
         // ReadTimeout is narrowed to the time left before each character, so one slow character
@@ -147,8 +146,7 @@ namespace GsmReader
           if (c == '\r' || c == '\n')
           {
             serial.ReadTimeout = SerialPort.InfiniteTimeout;
-            readLine = buf.ToString();
-            return readLine;
+            return buf.ToString();
           }
           buf.Append((char)c);
         }
@@ -177,7 +175,7 @@ namespace GsmReader
         serial.BaudRate = value;
         // Polling budget for the UpdateCellInfo methods: 2 s plus a term that shrinks with speed.
         // At 9600 baud it is 2000 + 500 = 2500 ms; at 115200 it is 2000 + 41 = 2041 ms.
-        MaxTimeout = 2000 + (int)(4800000 / value);
+        MaxTimeout = 2000 + 4800000 / value;
       }
       get
       {
@@ -294,7 +292,6 @@ namespace GsmReader
     /// </summary>
     public static int Convert(string str)
     {
-      List<byte> ar = new List<byte>();
       int r = 0;
       int res = 0;
       if (str.Length > 8) throw new ArgumentException(str);
@@ -395,7 +392,6 @@ namespace GsmReader
     /// </summary>
     public CellInfo[] TelitUpdateCellInfo()
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       CellInfo[] arr = new CellInfo[7];
@@ -403,7 +399,7 @@ namespace GsmReader
       {
         arr[i] = new CellInfo();
       }
-      DateTime timeout = (DateTime.Now).AddMilliseconds(MaxTimeout);
+      DateTime timeout = DateTime.Now.AddMilliseconds(MaxTimeout);
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
       {
         ret = AtCommand("AT#MONI", true, new string[] { "OK", "ERROR", "+CME ERROR" }, out buffer, 300);
@@ -466,7 +462,7 @@ namespace GsmReader
       int ret = -1;
       string[] buffer = null;
       value = "";
-      DateTime timeout = (DateTime.Now).AddMilliseconds(2000);
+      DateTime timeout = DateTime.Now.AddMilliseconds(2000);
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
       {
         ret = AtCommand("AT#CCID", true, "OK", out buffer, 200);
@@ -558,7 +554,7 @@ namespace GsmReader
         string ccid2;
         if (getCCID(out ccid2))
         {
-          state = (val != 0) ? false : true;
+          state = val == 0;
           return true;//состояние первой SIM - запрещена
         }
       }
@@ -586,7 +582,7 @@ namespace GsmReader
           if (!setOutput(simSwitchPin, val)) return false;
           Thread.Sleep(2000);
           if (AtCommand("AT#SIMDET=1", true, "OK", out buffer, 100) == -1) return false;
-          state = (val != 0) ? false : true;
+          state = val == 0;
           return true;//двух SIM нету, сообщаем, что состояние первой SIM - запрещено
         }
         else//два SIM определлись
@@ -597,7 +593,7 @@ namespace GsmReader
           {
             oneSIM = false;
             val = (val == 1) ? 0 : 1;
-            state = (val != 0) ? false : true;
+            state = val == 0;
             if (AtCommand("AT#SIMDET=0", true, "OK", out buffer, 100) == -1) return false;
             Thread.Sleep(2000);
             if (!setOutput(simSwitchPin, val)) return false;
@@ -612,7 +608,7 @@ namespace GsmReader
             // level is flipped, with a full detach and reattach.
             simSwitchPin = 1;
             if (!getInput(simSwitchPin, out val)) return false;
-            state = (val != 0) ? false : true;
+            state = val == 0;
             val = (val == 1) ? 0 : 1;
             if (AtCommand("AT#SIMDET=0", true, "OK", out buffer, 100) == -1) return false;
             Thread.Sleep(2000);
@@ -632,7 +628,7 @@ namespace GsmReader
               {
                 oneSIM = false;
                 val = (val == 1) ? 0 : 1;
-                state = (val != 0) ? false : true;
+                state = val == 0;
                 if (AtCommand("AT#SIMDET=0", true, "OK", out buffer, 100) == -1) return false;
                 Thread.Sleep(2000);
                 if (!setOutput(simSwitchPin, val)) return false;
@@ -651,7 +647,7 @@ namespace GsmReader
       // is then flipped to look for a SIM.
       simSwitchPin = 1;//первый
       if (!getInput(simSwitchPin, out int first)) return false;
-      state = (first != 0) ? false : true;
+      state = first == 0;
       //меняем местами и ждем получения CCID
       if (!getInput(simSwitchPin, out int second)) return false;
       second = (second == 1) ? 0 : 1;
@@ -729,13 +725,12 @@ namespace GsmReader
     {
       state = true;
       if (!getInput(simSwitchPin, out int first)) return false;
-      state = (first == 0) ? true : false;
+      state = first == 0;
       return true;
     }
 
     public void UpdateModemInfo()
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       // Vendor detection has to come first: the IMEI command, the Telit and Simcom setup below,
@@ -748,9 +743,9 @@ namespace GsmReader
           string u = buffer[0].ToUpper();
           if (u.StartsWith("CINTERION") || u.StartsWith("SIEMENS"))
             vendor = Vendors.CINTERION;
-          else if ((buffer[0].ToUpper()).StartsWith("SIMCOM"))
+          else if (u.StartsWith("SIMCOM"))
             vendor = Vendors.SIMCOM;
-          else if ((buffer[0].ToUpper()).StartsWith("TELIT"))
+          else if (u.StartsWith("TELIT"))
             vendor = Vendors.TELIT;
           else
             vendor = Vendors.UNKNOWN;
@@ -849,7 +844,6 @@ namespace GsmReader
     /// </summary>
     public CellInfo[] UnknowUpdateCellInfo()
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       CellInfo[] arr = new CellInfo[7];
@@ -857,7 +851,7 @@ namespace GsmReader
       {
         arr[i] = new CellInfo();
       }
-      DateTime timeout = (DateTime.Now).AddMilliseconds(MaxTimeout);
+      DateTime timeout = DateTime.Now.AddMilliseconds(MaxTimeout);
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
       {
         ret = AtCommand("AT+CSQ", true, new string[] { "OK", "ERROR" }, out buffer, 100);
@@ -893,7 +887,6 @@ namespace GsmReader
     /// </summary>
     public CellInfo[] Simcom5320UpdateCellInfo()
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       CellInfo[] arr = new CellInfo[7];
@@ -901,7 +894,7 @@ namespace GsmReader
       {
         arr[i] = new CellInfo();
       }
-      DateTime timeout = (DateTime.Now).AddMilliseconds(MaxTimeout);
+      DateTime timeout = DateTime.Now.AddMilliseconds(MaxTimeout);
       bool success = false;
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
       {
@@ -1020,7 +1013,6 @@ namespace GsmReader
     /// </summary>
     public CellInfo[] SimcomUpdateCellInfo(string oldcellid)
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       CellInfo[] arr = new CellInfo[7];
@@ -1028,7 +1020,7 @@ namespace GsmReader
       {
         arr[i] = new CellInfo();
       }
-      DateTime timeout = (DateTime.Now).AddMilliseconds(MaxTimeout);
+      DateTime timeout = DateTime.Now.AddMilliseconds(MaxTimeout);
 
       bool error = false;
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
@@ -1267,7 +1259,6 @@ namespace GsmReader
     }
     public CellInfo[] CinterionUpdateCellInfo()
     {
-      string sz = string.Empty;
       string[] buffer = null;
       int ret = -1;
       CellInfo[] arr = new CellInfo[7];
@@ -1275,7 +1266,7 @@ namespace GsmReader
       {
         arr[i] = new CellInfo();
       }
-      DateTime timeout = (DateTime.Now).AddMilliseconds(MaxTimeout);
+      DateTime timeout = DateTime.Now.AddMilliseconds(MaxTimeout);
       while ((int)(timeout - DateTime.Now).TotalMilliseconds > 0)
       {
         ret = AtCommand("AT^SMONC", true, new string[] { "OK", "ERROR", "+CME ERROR" }, out buffer, 300);
