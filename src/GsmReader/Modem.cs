@@ -47,7 +47,7 @@ namespace GsmReader
         serial.WriteTimeout = (int)(command.Length * 20000.0 / serial.BaudRate) + 10;
         serial.WriteLine(command);
       }
-      catch (Exception e)
+      catch (Exception)
       {
         responce = null;
         return -1;
@@ -79,7 +79,7 @@ namespace GsmReader
             }
             sz = ReadLine(remaining);
           }
-          catch (Exception e)
+          catch (Exception)
           {
             responce = buffer.ToArray();
             return -1;
@@ -100,7 +100,7 @@ namespace GsmReader
           }
           sz = ReadLine(remaining);
         }
-        catch (Exception e)
+        catch (Exception)
         {
           responce = buffer.ToArray();
           return -1;
@@ -243,7 +243,7 @@ namespace GsmReader
               {
                 serial.Open();
               }
-              catch (Exception a)
+              catch (Exception)
               {
                 continue;
               }
