@@ -206,24 +206,24 @@ namespace GsmReader
         if (portName.Equals("Авто"))
         {
           int p1, p2;
-          string[] res;
+          string[] portNames;
           // The device number is read before and after listing the ports. The loop repeats until
           // both reads agree, so the port list matches a stable device state.
           do
           {
             p1 = getPortNumber("SimTech HS-USB AT Port 9000");
-            res = SerialPort.GetPortNames();
+            portNames = SerialPort.GetPortNames();
             p2 = getPortNumber("SimTech HS-USB AT Port 9000");
           } while (p1 != p2);
 
           if (p1 != -1)
           {
             string foundPort = "";
-            for (int i = 0; i < res.Length; i++)
-              if (Regex.Match(res[i], @"COM(\d+)$", RegexOptions.IgnoreCase) is Match match &&
+            for (int i = 0; i < portNames.Length; i++)
+              if (Regex.Match(portNames[i], @"COM(\d+)$", RegexOptions.IgnoreCase) is Match match &&
                   match.Success && int.TryParse(match.Groups[1].Value, out int val) && val == p1)
               {
-                foundPort = res[i];
+                foundPort = portNames[i];
                 break;
               }
             // If no listed port matches, COM1 is used and the probe in Open decides whether it
@@ -234,11 +234,11 @@ namespace GsmReader
           else
           {
             string foundPort = "";
-            for (int i = 0; i < res.Length; i++)
+            for (int i = 0; i < portNames.Length; i++)
             {
               // Each candidate is opened and sent AT up to five times without waiting for echo,
               // because echo may still be off. Ports that fail to open are skipped.
-              serial.PortName = res[i];
+              serial.PortName = portNames[i];
               try
               {
                 serial.Open();
@@ -250,7 +250,7 @@ namespace GsmReader
               for (int j = 0; j < 5; j++)
                 if (AtCommand("AT", false, "OK", 10) == 0)
                 {
-                  foundPort = res[i];
+                  foundPort = portNames[i];
                   break;
                 }
               // The probe closes each port again; the chosen one is reopened once, below.
@@ -904,7 +904,7 @@ namespace GsmReader
           for (int i = 0; i < buffer.Length; i++)
           {
             int idx = -1;
-            bool flag = false;
+            bool umtsCell = false;
             try
             {
               RegexOptions opt = RegexOptions.IgnoreCase;
@@ -939,13 +939,13 @@ namespace GsmReader
                 arr[idx].Channel = match6.Groups[1].Value;
               else
               {
-                // A UARFCN instead of ARFCN marks a 3G cell; flag then stops C1/C2 parsing for
+                // A UARFCN instead of ARFCN marks a 3G cell; umtsCell then stops C1/C2 parsing for
                 // that line.
                 Match match7 = Regex.Match(str, @",UARFCN:(\d+),", opt);
                 if (match7.Success)
                 {
                   arr[idx].Channel = match7.Groups[1].Value;
-                  flag = true;
+                  umtsCell = true;
                 }
               }
               Match match8 = Regex.Match(str, @",RXLev:(-\d+)dbm", opt);
@@ -958,7 +958,7 @@ namespace GsmReader
               }
               else
                 arr[idx].RSSI = -113;
-              if (!flag)
+              if (!umtsCell)
               {
                 Match match9 = Regex.Match(str, @",C1:(-*\d+),", opt);
                 if (match9.Success)
